@@ -1,0 +1,54 @@
+using System.Linq;
+using System.Linq.Expressions;
+using QuaraTo.Utils;
+using System.IO;
+
+namespace QuaraTo.Tecnospeed
+{
+    partial class NFe
+    {
+
+        #region .: GERENCIAMENTO DE NF-e :.
+
+        public static void ArquivarNFeCancelada(NFeX.spdNFeX spdNFe, dynamic request)
+        {
+            ProgramLog.Create($"The '{(string)request.nativeAction}' action is being performed.");
+            ProgramLog.Create($"Capturing the XML file...");
+            string cancelXmlPath = $"{spdNFe.DiretorioXmlDestinatario}\\{(string)request.data.chave_acesso}-caneve.xml";
+            string cancelXml = IsPlainFileName((string)request.data.chave_acesso) && File.Exists(cancelXmlPath) ? File.ReadAllText(cancelXmlPath) : null;
+
+            dynamic response;
+            dynamic binaryResponse = "";
+
+            if (cancelXml != null)
+            {
+                ProgramLog.Create("Declaring the file varibles...");
+                string canelPdfPath = $"{spdNFe.DiretorioXmlDestinatario}\\DANFEs\\{(string)request.data.chave_acesso}-caneve.pdf";
+
+                ProgramLog.Create("Executing the 'ExportarDanfe' method...");
+                spdNFe.ExportarDanfe("1", cancelXml, "Files\\templates\\vm60\\Danfe\\RetratoCanc.rtm",1, canelPdfPath);
+
+                ProgramLog.Create("Reading the binary of the file...");
+                byte[] bin = File.ReadAllBytes(canelPdfPath);
+                binaryResponse = bin.Select(b => (int)b).ToArray();
+
+                ProgramLog.Create("Executing the 'Send' method from AchiveXML class...");
+                ArchiveXML.Send($"{(string)request.data.chave_acesso}-caneve.xml", cancelXml, request);
+            }
+
+            ProgramLog.Create($"The '{(string)request.nativeAction}' action was performed.");
+            response = Program.PrepareResponse(HTTPStatus: 200, reason: $"Evento Capturar Arquivo executado com sucesso.");
+            response.xmlCancelado = cancelXml != null ? Conversions.StringToBinary(cancelXml) : "";
+            response.binaryDanfe = binaryResponse;
+            Program.SendResponse(typeof(Program), response, (bool)request.binary);
+        }
+
+        private static bool IsPlainFileName(string name)
+        {
+            return name == null || name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
+        }
+
+        #endregion
+
+    }
+}

@@ -1,0 +1,59 @@
+using QuaraTo.Tecnospeed.DataSets;
+using QuaraTo.Utils;
+using NFeDataSetX;
+using NFeX;
+
+namespace QuaraTo.Tecnospeed
+{
+    class NFe
+    {
+        public static void GerarXMLAssinado(spdNFeX spdNFe, dynamic request)
+        {
+            ProgramLog.Create("The '" + (string)request.nativeAction + "' action is being performed.");
+
+            if (Factory.Valid((string)request.data.nfcab.tipo_nota))
+            {
+                ProgramLog.Create("Creating the DataSet object...");
+                spdNFeDataSetX obj = Factory.Create(spdNFe, request);
+
+                ProgramLog.Create("Executing the 'AssinarNota' method...");
+                string result = spdNFe.AssinarNota(obj.LoteNFe);
+
+                ProgramLog.Create("The '" + (string)request.nativeAction + "' action was performed.");
+
+                dynamic response = Program.PrepareResponse(200, "Documento XML Assinado gerado com sucesso.");
+                response.xmlAssinado = result;
+                Program.SendResponse(typeof(Program), response, (bool)request.binary);
+            }
+            else
+            {
+                dynamic response = Program.PrepareResponse(404, "Modelo de Nota Fiscal não encontrado.");
+                Program.SendResponse(typeof(Program), response);
+            }
+        }
+
+        public static void PreverDanfe(spdNFeX spdNFe, dynamic request)
+        {
+            ProgramLog.Create("The '" + (string)request.nativeAction + "' action is being performed.");
+            if (Factory.Valid((string)request.data.nfcab.tipo_nota))
+            {
+                ProgramLog.Create("Creating the DataSet object...");
+                spdNFeDataSetX obj = Factory.Create(spdNFe, request);
+
+                string path = "Files\\templates\\vm60\\Danfe\\retrato.rtm";
+
+                ProgramLog.Create("Executing the 'PreverDanfe' method...");
+                spdNFe.PreverDanfe(obj.LoteNFe, path);
+                ProgramLog.Create("The '" + (string)request.nativeAction + "' action was performed.");
+
+                dynamic response = Program.PrepareResponse(200, "DANFE visualizada com sucesso.");
+                Program.SendResponse(typeof(Program), response, (bool)request.binary);
+            }
+            else
+            {
+                dynamic response = Program.PrepareResponse(404, "Modelo de Nota Fiscal não encontrado.");
+                Program.SendResponse(typeof(Program), response);
+            }
+        }
+    }
+}
