@@ -3,7 +3,7 @@ using QuaraTo.Utils;
 
 namespace QuaraTo.Tecnospeed
 {
-    class NFe
+    partial class NFe
     {
         public static void AuditarXml(NFeX.spdNFeX spdNFe, dynamic request)
         {

@@ -31,7 +31,7 @@ namespace QuaraTo.Tecnospeed
                 responseXML = bytes.Select(b => (int)b).ToArray();
 
                 ProgramLog.Create("Executing the 'Send' method from AchiveXML class...");
-                ArchiveXML.Send(typeof(ArchiveXML), String.Format("{0}-{1}-cce.xml", (string)request.data.chave_acesso, (int)request.data.sequencia_evento), xmlContent, request);
+                ArchiveXML.Send(String.Format("{0}-{1}-cce.xml", (string)request.data.chave_acesso, (int)request.data.sequencia_evento), xmlContent, request);
             }
 
             ProgramLog.Create("The '" + (string)request.nativeAction + "' action was performed.");
@@ -40,7 +40,7 @@ namespace QuaraTo.Tecnospeed
             response.xmlCartaCorrecao = xmlContent != null ? Conversions.StringToBinary(xmlContent) : "";
             response.binaryDanfe = responseXML;
 
-            Program.SendResponse(typeof(Program), response, (bool)request.binary);
+            Program.SendResponse(response, (bool)request.binary);
         }
 
         private static bool IsFileName(string name)

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 
 namespace QuaraTo.Tecnospeed
 {
-    class NFe
+    partial class NFe
     {
         public static void EnviarPedidoProrrogacao(spdNFeX spdNFe, dynamic request)
         {
@@ -30,7 +30,7 @@ namespace QuaraTo.Tecnospeed
                 strFusoHorario,
                 strDelimiter
             );
-            Program.SendResponse(typeof(Program), output, (bool)request.binary);
+            Program.SendResponse(output, (bool)request.binary);
         }
     }
 }

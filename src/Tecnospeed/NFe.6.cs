@@ -2,7 +2,6 @@ using System.IO;
 using Newtonsoft.Json;
 using QuaraTo.Utils;
 using NFeX;
-using QuaraTo.Database;
 
 namespace QuaraTo.Tecnospeed {
     partial class NFe {
@@ -14,7 +13,7 @@ namespace QuaraTo.Tecnospeed {
             response.xmlRecebido = spdNFe.DownloadNFe((string)request.data.aChaves, (string)request.data.aCOrgao);
             ProgramLog.Create("The '" + (string)request.nativeAction + "' action was performed.");
 
-            Program.SendResponse(typeof(Program), response, (bool)request.binary);
+            Program.SendResponse(response, (bool)request.binary);
         }
 
         public static void StatusDoServico(spdNFeX spdNFe, dynamic request) {
@@ -25,7 +24,7 @@ namespace QuaraTo.Tecnospeed {
             response.xmlRecebido = spdNFe.StatusDoServico();
             ProgramLog.Create("The '" + (string)request.nativeAction + "' action was performed.");
 
-            Program.SendResponse(typeof(Program), response, (bool)request.binary);
+            Program.SendResponse(response, (bool)request.binary);
         }
     }
 }

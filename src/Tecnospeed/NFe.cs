@@ -5,7 +5,7 @@ using NFeX;
 
 namespace QuaraTo.Tecnospeed
 {
-    class NFe
+    partial class NFe
     {
         public static void GerarXMLAssinado(spdNFeX spdNFe, dynamic request)
         {
@@ -23,12 +23,12 @@ namespace QuaraTo.Tecnospeed
 
                 dynamic response = Program.PrepareResponse(200, "Documento XML Assinado gerado com sucesso.");
                 response.xmlAssinado = result;
-                Program.SendResponse(typeof(Program), response, (bool)request.binary);
+                Program.SendResponse(response, (bool)request.binary);
             }
             else
             {
                 dynamic response = Program.PrepareResponse(404, "Modelo de Nota Fiscal não encontrado.");
-                Program.SendResponse(typeof(Program), response);
+                Program.SendResponse(response);
             }
         }
 
@@ -47,12 +47,12 @@ namespace QuaraTo.Tecnospeed
                 ProgramLog.Create("The '" + (string)request.nativeAction + "' action was performed.");
 
                 dynamic response = Program.PrepareResponse(200, "DANFE visualizada com sucesso.");
-                Program.SendResponse(typeof(Program), response, (bool)request.binary);
+                Program.SendResponse(response, (bool)request.binary);
             }
             else
             {
                 dynamic response = Program.PrepareResponse(404, "Modelo de Nota Fiscal não encontrado.");
-                Program.SendResponse(typeof(Program), response);
+                Program.SendResponse(response);
             }
         }
     }

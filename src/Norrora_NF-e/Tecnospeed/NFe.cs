@@ -37,10 +37,10 @@ namespace QuaraTo.Tecnospeed
             }
 
             ProgramLog.Create($"The '{(string)request.nativeAction}' action was performed.");
-            response = Program.PrepareResponse(HTTPStatus: 200, reason: $"Evento Capturar Arquivo executado com sucesso.");
+            response = Program.PrepareResponse(200, $"Evento Capturar Arquivo executado com sucesso.");
             response.xmlCancelado = cancelXml != null ? Conversions.StringToBinary(cancelXml) : "";
             response.binaryDanfe = binaryResponse;
-            Program.SendResponse(typeof(Program), response, (bool)request.binary);
+            Program.SendResponse(response, (bool)request.binary);
         }
 
         private static bool IsPlainFileName(string name)

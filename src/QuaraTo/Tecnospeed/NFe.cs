@@ -3,7 +3,7 @@ using QuaraTo.Utils;
 
 namespace QuaraTo.Tecnospeed
 {
-    internal class NFe
+    internal partial class NFe
     {
         public static void EnviarNFe(NFeX.spdNFeX spdNFe, dynamic request)
         {

@@ -22,7 +22,7 @@ namespace QuaraTo.Tecnospeed
                 {
                     if (_item != null && _item != "")
                     {
-                        spdNFeX _spdNFe = SpdNFeY.Create(request);
+                        spdNFeX _spdNFe = CFGProperties.Create(request);
                         _spdNFe.NomeCertificado = _item;
                         if ((bool)request.cert_vencimento)
                         {
@@ -40,7 +40,7 @@ namespace QuaraTo.Tecnospeed
             }
             dynamic response = Program.PrepareResponse((int)HttpStatusCode.OK, "Lista de certificados gerado com sucesso.");
             response.certificados = certificados;
-            Program.SendResponse(typeof(Program), response, (bool)request.binary);
+            Program.SendResponse(response, (bool)request.binary);
         }
 
         public static void DadosCertificado(spdNFeX spdNFe, dynamic request)
@@ -64,7 +64,7 @@ namespace QuaraTo.Tecnospeed
             response.cert_vencimento = vencimentoCertificado;
             response.machine_ip = LocalMachine.GetIPAddress();
             response.machine_name = Environment.MachineName;
-            Program.SendResponse(typeof(Program), response, (bool)request.binary);
+            Program.SendResponse(response, (bool)request.binary);
         }
 
         public static void ConfigurarCertificado(spdNFeX spdNFe, dynamic request)
@@ -104,7 +104,7 @@ namespace QuaraTo.Tecnospeed
             response.armazenamento = DataFile.Capturar(typeof(DataFile), "armazenamento", request);
             response.machine_ip = LocalMachine.GetIPAddress();
             response.machine_name = Environment.MachineName;
-            Program.SendResponse(typeof(Program), response, (bool)request.binary);
+            Program.SendResponse(response, (bool)request.binary);
         }
 
         public static void ValidarCertificado(spdNFeX spdNFe, dynamic request)
@@ -131,7 +131,7 @@ namespace QuaraTo.Tecnospeed
                                 certificadoValido = true;
 
                                 dynamic response = Program.PrepareResponse((int)HttpStatusCode.OK, "Certificado válido");
-                                Program.SendResponse(typeof(Program), response, (bool)request.binary);
+                                Program.SendResponse(response, (bool)request.binary);
                                 break;
                             }
                         }
@@ -143,7 +143,7 @@ namespace QuaraTo.Tecnospeed
             {
                 dynamic response = Program.PrepareResponse((int)HttpStatusCode.NotFound, "Certificado inválido");
                 response.messageError = erroCertificado;
-                Program.SendResponse(typeof(Program), response, (bool)request.binary);
+                Program.SendResponse(response, (bool)request.binary);
             }
         }
     }

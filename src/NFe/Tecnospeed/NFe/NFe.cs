@@ -1,5 +1,3 @@
-using QuaraTo.Models.NFe;
-using QuaraTo.Models.Tecnospeed;
 using QuaraTo.Utils;
 using NFeX;
 using System;

@@ -1,0 +1,28 @@
+using System;
+using System.IO;
+using System.Text;
+
+namespace QuaraTo.Utils
+{
+    class RequestResponse
+    {
+        public static string OpenStandardStreamIn()
+        {
+            Stream stdin = Console.OpenStandardInput();
+            byte[] bytes = new byte[4];
+            stdin.ReadExactly(bytes, 0, 4);
+            bytes = new byte[BitConverter.ToInt32(bytes, 0)];
+            stdin.ReadExactly(bytes, 0, bytes.Length);
+            return Encoding.UTF8.GetString(bytes);
+        }
+
+        public static void OpenStandardStreamOut(string text)
+        {
+            Stream stdout = Console.OpenStandardOutput();
+            stdout.Write(BitConverter.GetBytes(Encoding.UTF8.GetByteCount(text)), 0, 4);
+            stdout.Flush();
+            Console.Out.Write(text);
+            Console.Out.Flush();
+        }
+    }
+}
