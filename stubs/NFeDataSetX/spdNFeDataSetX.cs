@@ -30,9 +30,9 @@ namespace NFeDataSetX
                 string chave = Numero("cUF", 2) + DateTimeOffset.Parse(campos["dhEmi"]).ToString("yyMM") + Numero("CNPJ", 14)
                     + Numero("mod", 2) + Numero("serie", 3) + Numero("nNF", 9) + (campos.GetValueOrDefault("tpEmis") ?? "1") + Numero("cNF", 8);
                 int resto = chave.Reverse().Select((c, i) => (c - '0') * (i % 8 + 2)).Sum() % 11;
-                campos["cDV"] = (resto < 2 ? 0 : 11 - resto).ToString();
+                int cDV = resto < 2 ? 0 : 11 - resto;
                 var xml = new StringBuilder("<enviNFe versao=\"4.00\" xmlns=\"http://www.portalfiscal.inf.br/nfe\"><idLote>1</idLote><indSinc>1</indSinc>");
-                xml.Append("<NFe><infNFe Id=\"NFe" + chave + campos["cDV"] + "\" versao=\"4.00\">" + Campos(campos));
+                xml.Append("<NFe><infNFe Id=\"NFe" + chave + cDV + "\" versao=\"4.00\">" + Campos(campos) + "<cDV>" + cDV + "</cDV>");
                 for (int i = 0; i < itens.Count; i++) xml.Append("<det nItem=\"" + (i + 1) + "\">" + Campos(itens[i]) + "</det>");
                 return xml.Append("</infNFe></NFe></enviNFe>").ToString();
             }
