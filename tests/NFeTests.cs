@@ -95,6 +95,10 @@ namespace QuaraTo.Tests
             Assert.Contains("Nota emitida em duplicidade", Conversions.BinaryToString((string)cancelada["xmlCancelado"]));
             AssertPdf(cancelada["binaryDanfe"]);
             Assert.True(File.Exists(Path.Combine(armazenamento, chave + "-caneve.xml")));
+
+            // A company with no storage folder configured still gets its note
+            DataFile.Guardar(typeof(DataFile), "armazenamento", null, Native.Request("CFG", Cnpj, new { }));
+            Assert.Contains(nProt, Conversions.BinaryToString((string)Call(NFe.ArquivarNFe, "NFE_arquivarNFe", new { chave_acesso = chave })["xmlAutorizado"]));
         }
 
         [Fact]
@@ -154,6 +158,7 @@ namespace QuaraTo.Tests
         [InlineData(false)]
         public void Service_status_reaches_the_reader_whole(bool binary)
         {
+            Console.OutputEncoding = Encoding.Latin1;
             JObject response = Native.Call(NFe.StatusDoServico, Native.Request("NFE_statusDoServico", Cnpj, new { }, binary));
             Assert.Contains("<cStat>107</cStat><xMotivo>Serviço em Operação</xMotivo>", (string)response["xmlRecebido"]);
         }

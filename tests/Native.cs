@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using Newtonsoft.Json.Linq;
 using NFeX;
 using QuaraTo.Utils;
@@ -12,7 +14,8 @@ using Xunit;
 namespace QuaraTo.Tests
 {
     // Calls a job's handler as ProcessRequest does, behind the licence check: the component is set as
-    // CFGProperties.Create sets it, without ConfigurarSoftwareHouse, and the answer is read from Console.Out.
+    // CFGProperties.Create sets it, without ConfigurarSoftwareHouse, and the answer is read
+    // from the standard output's descriptor, pointed at a file while the handler runs.
     static class Native
     {
         public static readonly string Pasta = Directory.CreateTempSubdirectory("nfetecnospeed").FullName;
@@ -40,14 +43,24 @@ namespace QuaraTo.Tests
             return spd;
         }
 
+        [DllImport("libc")]
+        private static extern int dup(int fd);
+
+        [DllImport("libc")]
+        private static extern int dup2(int fd, int fd2);
+
         public static JObject Call(Action<spdNFeX, object> handler, JObject request)
         {
-            StringWriter output = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(output);
-            try { handler(Componente(request), request); }
-            finally { Console.SetOut(console); }
-            JObject answer = JObject.Parse(output.ToString());
+            string saida = Path.Combine(Pasta, "saida");
+            int console = dup(1);
+            using (FileStream arquivo = File.Create(saida))
+            {
+                dup2((int)arquivo.SafeFileHandle.DangerousGetHandle(), 1);
+                try { handler(Componente(request), request); }
+                finally { dup2(console, 1); }
+            }
+            byte[] bytes = File.ReadAllBytes(saida);
+            JObject answer = JObject.Parse(Encoding.UTF8.GetString(bytes, 4, BitConverter.ToInt32(bytes, 0)));
             return JObject.Parse((bool)answer["isBinary"] ? Conversions.BinaryToString((string)answer["data"]) : (string)answer["data"]);
         }
 

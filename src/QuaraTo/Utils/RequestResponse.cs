@@ -19,10 +19,10 @@ namespace QuaraTo.Utils
         public static void OpenStandardStreamOut(string text)
         {
             Stream stdout = Console.OpenStandardOutput();
-            stdout.Write(BitConverter.GetBytes(Encoding.UTF8.GetByteCount(text)), 0, 4);
+            byte[] bytes = Encoding.UTF8.GetBytes(text);
+            stdout.Write(BitConverter.GetBytes(bytes.Length), 0, 4);
+            stdout.Write(bytes, 0, bytes.Length);
             stdout.Flush();
-            Console.Out.Write(text);
-            Console.Out.Flush();
         }
     }
 }
