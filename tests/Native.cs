@@ -49,6 +49,9 @@ namespace QuaraTo.Tests
         [DllImport("libc")]
         private static extern int dup2(int fd, int fd2);
 
+        [DllImport("libc")]
+        private static extern int close(int fd);
+
         public static JObject Call(Action<spdNFeX, object> handler, JObject request)
         {
             string saida = Path.Combine(Pasta, "saida");
@@ -57,7 +60,7 @@ namespace QuaraTo.Tests
             {
                 dup2((int)arquivo.SafeFileHandle.DangerousGetHandle(), 1);
                 try { handler(Componente(request), request); }
-                finally { dup2(console, 1); }
+                finally { dup2(console, 1); close(console); }
             }
             byte[] bytes = File.ReadAllBytes(saida);
             JObject answer = JObject.Parse(Encoding.UTF8.GetString(bytes, 4, BitConverter.ToInt32(bytes, 0)));
