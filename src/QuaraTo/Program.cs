@@ -40,16 +40,16 @@ namespace QuaraTo
 		public static void ProcessRequest()
 		{
 			ProgramLog.Create("START Process Request - before treat request response");
-			dynamic responseInput = JObject.Parse(RequestResponse.OpenStandardStreamIn());
+			dynamic input = JObject.Parse(RequestResponse.OpenStandardStreamIn());
 
 			dynamic request;
-			if ((bool)responseInput.notBinary)
+			if ((bool)input.notBinary)
 			{
-				request = JObject.Parse((string)responseInput.data);
+				request = JObject.Parse((string)input.data);
 			}
 			else
 			{
-				request = JObject.Parse(Conversions.BinaryToString((string)responseInput.data));
+				request = JObject.Parse(Conversions.BinaryToString((string)input.data));
 			}
 
 			ProgramLog.Create("Tecnospeed - set initial configuration");

@@ -12,7 +12,7 @@ namespace QuaraTo.Tecnospeed
             ProgramLog.Create("The '" + (string)request.nativeAction + "' action is being performed.");
 
             ProgramLog.Create("Capturing the XML file...");
-            dynamic responseXML = "";
+            dynamic danfe = "";
             string fullPathXML = spdNFe.DiretorioXmlDestinatario + "\\" + (string)request.data.chave_acesso + "-cce.xml";
             string xmlContent = IsFileName((string)request.data.chave_acesso) && File.Exists(fullPathXML) ? File.ReadAllText(fullPathXML) : null;
 
@@ -28,7 +28,7 @@ namespace QuaraTo.Tecnospeed
 
                 ProgramLog.Create("Reading the binary of the file...");
                 byte[] bytes = File.ReadAllBytes(outPathDanfe);
-                responseXML = bytes.Select(b => (int)b).ToArray();
+                danfe = bytes.Select(b => (int)b).ToArray();
 
                 ProgramLog.Create("Executing the 'Send' method from AchiveXML class...");
                 ArchiveXML.Send(String.Format("{0}-{1}-cce.xml", (string)request.data.chave_acesso, (int)request.data.sequencia_evento), xmlContent, request);
@@ -38,7 +38,7 @@ namespace QuaraTo.Tecnospeed
 
             dynamic response = Program.PrepareResponse(200, "Evento Capturar Arquivo executado com sucesso.");
             response.xmlCartaCorrecao = xmlContent != null ? Conversions.StringToBinary(xmlContent) : "";
-            response.binaryDanfe = responseXML;
+            response.binaryDanfe = danfe;
 
             Program.SendResponse(response, (bool)request.binary);
         }

@@ -23,13 +23,13 @@ namespace QuaraTo.Tecnospeed
             if (cancelXml != null)
             {
                 ProgramLog.Create("Declaring the file varibles...");
-                string canelPdfPath = $"{spdNFe.DiretorioXmlDestinatario}\\DANFEs\\{(string)request.data.chave_acesso}-caneve.pdf";
+                string cancelPdfPath = $"{spdNFe.DiretorioXmlDestinatario}\\DANFEs\\{(string)request.data.chave_acesso}-caneve.pdf";
 
                 ProgramLog.Create("Executing the 'ExportarDanfe' method...");
-                spdNFe.ExportarDanfe("1", cancelXml, "Files\\templates\\vm60\\Danfe\\RetratoCanc.rtm",1, canelPdfPath);
+                spdNFe.ExportarDanfe("1", cancelXml, "Files\\templates\\vm60\\Danfe\\RetratoCanc.rtm",1, cancelPdfPath);
 
                 ProgramLog.Create("Reading the binary of the file...");
-                byte[] bin = File.ReadAllBytes(canelPdfPath);
+                byte[] bin = File.ReadAllBytes(cancelPdfPath);
                 binaryResponse = bin.Select(b => (int)b).ToArray();
 
                 ProgramLog.Create("Executing the 'Send' method from AchiveXML class...");

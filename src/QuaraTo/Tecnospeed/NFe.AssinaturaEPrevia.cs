@@ -14,10 +14,10 @@ namespace QuaraTo.Tecnospeed
             if (Factory.Valid((string)request.data.nfcab.tipo_nota))
             {
                 ProgramLog.Create("Creating the DataSet object...");
-                spdNFeDataSetX obj = Factory.Create(spdNFe, request);
+                spdNFeDataSetX dataSet = Factory.Create(spdNFe, request);
 
                 ProgramLog.Create("Executing the 'AssinarNota' method...");
-                string result = spdNFe.AssinarNota(obj.LoteNFe);
+                string result = spdNFe.AssinarNota(dataSet.LoteNFe);
 
                 ProgramLog.Create("The '" + (string)request.nativeAction + "' action was performed.");
 
@@ -38,12 +38,12 @@ namespace QuaraTo.Tecnospeed
             if (Factory.Valid((string)request.data.nfcab.tipo_nota))
             {
                 ProgramLog.Create("Creating the DataSet object...");
-                spdNFeDataSetX obj = Factory.Create(spdNFe, request);
+                spdNFeDataSetX dataSet = Factory.Create(spdNFe, request);
 
                 string path = "Files\\templates\\vm60\\Danfe\\retrato.rtm";
 
                 ProgramLog.Create("Executing the 'PreverDanfe' method...");
-                spdNFe.PreverDanfe(obj.LoteNFe, path);
+                spdNFe.PreverDanfe(dataSet.LoteNFe, path);
                 ProgramLog.Create("The '" + (string)request.nativeAction + "' action was performed.");
 
                 dynamic response = Program.PrepareResponse(200, "DANFE visualizada com sucesso.");

@@ -10,7 +10,7 @@ namespace QuaraTo.Tecnospeed
         {
             ProgramLog.Create("The '" + (string)request.nativeAction + "' action is being performed.");
             ProgramLog.Create("Declaring the disable variables...");
-            var tipoAmbiente = DateTime.Now.ToString("yy");
+            var ano = DateTime.Now.ToString("yy");
             var nro_doc = (string)request.data.cnpj;
             var modelo = (string)request.data.modelo;
             var serie = (string)request.data.serie;
@@ -20,7 +20,7 @@ namespace QuaraTo.Tecnospeed
 
             var response = Program.PrepareResponse(200, "Solicitação de inutilização realizado com sucesso.");
             ProgramLog.Create("Executing the 'InutilizarNF' method...");
-            response.xmlRecebido = spdNFe.InutilizarNF("", tipoAmbiente, nro_doc, modelo, serie, nro_inicial, nro_final, texto_justificativa);
+            response.xmlRecebido = spdNFe.InutilizarNF("", ano, nro_doc, modelo, serie, nro_inicial, nro_final, texto_justificativa);
             ProgramLog.Create("The '" + (string)request.nativeAction + "' action was performed.");
             Program.SendResponse(response, (bool)request.binary);
         }
