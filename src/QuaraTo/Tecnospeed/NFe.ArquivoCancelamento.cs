@@ -13,7 +13,7 @@ namespace QuaraTo.Tecnospeed
         public static void ArquivarNFeCancelada(NFeX.spdNFeX spdNFe, dynamic request)
         {
             ProgramLog.Create($"The '{(string)request.nativeAction}' action is being performed.");
-            ProgramLog.Create($"Capturing the XML file...");
+            ProgramLog.Create("Capturing the XML file...");
             string cancelXmlPath = $"{spdNFe.DiretorioXmlDestinatario}\\{(string)request.data.chave_acesso}-caneve.xml";
             string cancelXml = IsPlainFileName((string)request.data.chave_acesso) && File.Exists(cancelXmlPath) ? File.ReadAllText(cancelXmlPath) : null;
 
@@ -37,7 +37,7 @@ namespace QuaraTo.Tecnospeed
             }
 
             ProgramLog.Create($"The '{(string)request.nativeAction}' action was performed.");
-            response = Program.PrepareResponse(200, $"Evento Capturar Arquivo executado com sucesso.");
+            response = Program.PrepareResponse(200, "Evento Capturar Arquivo executado com sucesso.");
             response.xmlCancelado = cancelXml != null ? Conversions.StringToBinary(cancelXml) : "";
             response.binaryDanfe = binaryResponse;
             Program.SendResponse(response, (bool)request.binary);

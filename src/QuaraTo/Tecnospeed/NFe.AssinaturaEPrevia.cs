@@ -40,10 +40,8 @@ namespace QuaraTo.Tecnospeed
                 ProgramLog.Create("Creating the DataSet object...");
                 spdNFeDataSetX dataSet = Factory.Create(spdNFe, request);
 
-                string path = "Files\\templates\\vm60\\Danfe\\retrato.rtm";
-
                 ProgramLog.Create("Executing the 'PreverDanfe' method...");
-                spdNFe.PreverDanfe(dataSet.LoteNFe, path);
+                spdNFe.PreverDanfe(dataSet.LoteNFe, "Files\\templates\\vm60\\Danfe\\retrato.rtm");
                 ProgramLog.Create("The '" + (string)request.nativeAction + "' action was performed.");
 
                 dynamic response = Program.PrepareResponse(200, "DANFE visualizada com sucesso.");

@@ -13,13 +13,13 @@ namespace QuaraTo.Tecnospeed
         public static void ConsultarNF(NFeX.spdNFeX spdNFe, dynamic request)
         {
             ProgramLog.Create("The '" + (string)(request.nativeAction) + "' action is being performed.");
-            dynamic outXml = Program.PrepareResponse(200, (string)"Solicitação de consulta NF-e realizado com sucesso.");
+            dynamic response = Program.PrepareResponse(200, "Solicitação de consulta NF-e realizado com sucesso.");
 
             ProgramLog.Create("Executing the 'ConsultarNF' method...");
-            outXml.xmlRecebido = spdNFe.ConsultarNF((string)request.data.chave_acesso);
+            response.xmlRecebido = spdNFe.ConsultarNF((string)request.data.chave_acesso);
 
             ProgramLog.Create("The '" + (string)(request.nativeAction) + "' action was performed.");
-            Program.SendResponse(outXml, (bool)request.binary);
+            Program.SendResponse(response, (bool)request.binary);
         }
 
         // Method responsible for editing DANFE model
@@ -28,11 +28,10 @@ namespace QuaraTo.Tecnospeed
             ProgramLog.Create("Executing the 'EditarModeloDanfe' method...");
             spdNFe.EditarModeloDanfe("1", (string)request.data.nfcab.xml_autorizado, "Files\\templates\\vm60\\Danfe\\retrato.rtm");
 
-            string response = "The '" + (string)(request.nativeAction) + "' action was performed.";
-            ProgramLog.Create(response);
-            dynamic outXml = Program.PrepareResponse(200, "DANFE editada com sucesso.");
+            ProgramLog.Create("The '" + (string)request.nativeAction + "' action was performed.");
+            dynamic response = Program.PrepareResponse(200, "DANFE editada com sucesso.");
 
-            Program.SendResponse(outXml, (bool)request.binary);
+            Program.SendResponse(response, (bool)request.binary);
         }
     }
 }
